@@ -267,7 +267,7 @@ namespace QPulseRestService.CoreServices.Helpers
 			{
 				conn.Open();
 				var result = (bool)comm.ExecuteScalar();
-				return result ? AttachmentType.Embedded : AttachmentType.Filesystem;
+				return result ? AttachmentType.Embedded : AttachmentType.Linked;
 			}
 			finally
 			{
