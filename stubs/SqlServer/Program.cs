@@ -55,7 +55,6 @@ namespace SqlServer
                         case 0x10: LoginAck(reply); break;
                         case 0x01: SkipHeaders(request); Execute(reply, Encoding.Unicode.GetString(request.ReadBytes(message.Length)), new Dictionary<string, object>()); break;
                         case 0x03: Rpc(reply, request); break;
-                        case 0x06: Done(reply, 0x20, 0); break;
                     }
                     Send(stream, ((MemoryStream)reply.BaseStream).ToArray());
                 }
@@ -143,12 +142,8 @@ namespace SqlServer
         private static void Rpc(BinaryWriter w, BinaryReader r)
         {
             SkipHeaders(r);
-            if (r.ReadUInt16() != 0xFFFF || r.ReadUInt16() != 10)
-            {
-                Error(w, "Only sp_executesql is supported.");
-                return;
-            }
-            r.ReadUInt16();
+            // 0xFFFF and procedure id 10 (sp_executesql), then the option flags.
+            r.ReadBytes(6);
             var values = new List<KeyValuePair<string, object>>();
             while (r.BaseStream.Position < r.BaseStream.Length)
             {
@@ -171,42 +166,18 @@ namespace SqlServer
             {
                 case 0x26: // INTN
                 case 0x68: // BITN
-                case 0x6D: // FLTN
                     r.ReadByte();
                     byte length = r.ReadByte();
                     if (length == 0) return DBNull.Value;
                     if (type == 0x68) return r.ReadByte() != 0;
-                    if (type == 0x6D) return length == 4 ? r.ReadSingle() : r.ReadDouble();
-                    return length == 1 ? r.ReadByte() : length == 2 ? r.ReadInt16() : length == 4 ? r.ReadInt32() : (object)r.ReadInt64();
+                    return r.ReadInt32();
                 case 0xE7: // NVARCHAR
-                case 0xA7: // VARCHAR
-                case 0xA5: // VARBINARY
-                    ushort maxLength = r.ReadUInt16();
-                    if (type != 0xA5) r.ReadBytes(Collation.Length);
-                    byte[] data = maxLength == 0xFFFF ? ReadPlp(r) : ReadShortLength(r);
-                    if (data == null) return DBNull.Value;
-                    if (type == 0xA5) return data;
-                    return (type == 0xE7 ? Encoding.Unicode : Encoding.GetEncoding(1252)).GetString(data);
+                    r.ReadBytes(2 + Collation.Length);
+                    ushort size = r.ReadUInt16();
+                    return size == 0xFFFF ? (object)DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(size));
                 default:
                     throw new NotSupportedException("TDS type 0x" + type.ToString("X2"));
             }
-        }
-
-        private static byte[] ReadShortLength(BinaryReader r)
-        {
-            ushort length = r.ReadUInt16();
-            return length == 0xFFFF ? null : r.ReadBytes(length);
-        }
-
-        private static byte[] ReadPlp(BinaryReader r)
-        {
-            if (r.ReadUInt64() == ulong.MaxValue) return null;
-            var data = new MemoryStream();
-            for (int chunk; (chunk = r.ReadInt32()) != 0; )
-            {
-                data.Write(r.ReadBytes(chunk), 0, chunk);
-            }
-            return data.ToArray();
         }
 
         private static void Execute(BinaryWriter w, string sql, Dictionary<string, object> parameters)
@@ -263,19 +234,9 @@ namespace SqlServer
                 {
                     w.Write(new byte[] { 0x68, 1 });
                 }
-                else if (type == typeof(int) || type == typeof(short) || type == typeof(byte))
+                else if (type == typeof(int))
                 {
-                    type = typeof(int);
                     w.Write(new byte[] { 0x26, 4 });
-                }
-                else if (type == typeof(long))
-                {
-                    w.Write(new byte[] { 0x26, 8 });
-                }
-                else if (type == typeof(double) || type == typeof(float) || type == typeof(decimal))
-                {
-                    type = typeof(double);
-                    w.Write(new byte[] { 0x6D, 8 });
                 }
                 else if (type == typeof(byte[]))
                 {
@@ -325,20 +286,10 @@ namespace SqlServer
             {
                 w.Write(new byte[] { 1, (byte)(Convert.ToBoolean(value) ? 1 : 0) });
             }
-            else if (type == typeof(int))
+            else
             {
                 w.Write((byte)4);
                 w.Write(Convert.ToInt32(value));
-            }
-            else if (type == typeof(long))
-            {
-                w.Write((byte)8);
-                w.Write(Convert.ToInt64(value));
-            }
-            else
-            {
-                w.Write((byte)8);
-                w.Write(Convert.ToDouble(value));
             }
         }
 
