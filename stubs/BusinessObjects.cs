@@ -122,7 +122,7 @@ namespace OblaVo.Bacchus.BusinessObjects.Common
         }
 
         public string Name { get; private set; }
-        public string AuthenticationType { get { return "Bacchus"; } }
+        public string AuthenticationType { get { return "Password"; } }
         public bool IsAuthenticated { get; internal set; }
         public ConnectionInfo Connection { get; private set; }
         public string FullName { get; internal set; }
