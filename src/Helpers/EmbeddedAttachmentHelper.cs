@@ -11,6 +11,7 @@ using System.IO;
 using System.Xml;
 using CSLA.Data;
 using OblaVo.Bacchus.BusinessObjects.Common;
+using QPulseRestService.CoreServices.Exceptions;
 
 namespace QPulseRestService.CoreServices.Helpers
 {
@@ -26,43 +27,48 @@ namespace QPulseRestService.CoreServices.Helpers
 			comm.Parameters.AddWithValue("@ID", id);
 
 			conn.Open();
-			SqlDataReader reader = comm.ExecuteReader(CommandBehavior.SingleRow | CommandBehavior.SequentialAccess);
-
-			if (reader == null)
+			try
 			{
-				return;
-			}
+				SqlDataReader reader = comm.ExecuteReader(CommandBehavior.SingleRow | CommandBehavior.SequentialAccess);
 
-			if (reader.Read())
-			{
-				context.Response.Buffer = false;
-				context.Response.Clear();
-
-				// Remove any response data.
-				context.Response.ClearHeaders();
-				context.Response.ClearContent();
-				context.Response.ContentType = GetMimeType((string)reader["Extension"]);
-				context.Response.AddHeader("Content-Disposition", "inline; filename=\"" + (string)reader["DisplayFileName"] + "\"");
-
-				byte[] buffer = new byte[ChunkSize];
-				long numBytes = 0;
-				long byteCount;
-
-				while ((byteCount = reader.GetBytes(2, numBytes, buffer, 0, ChunkSize)) == ChunkSize)
+				if (reader == null)
 				{
-					context.Response.BinaryWrite(buffer);
-					numBytes += ChunkSize;
+					return;
 				}
 
-				if (byteCount > 0)
+				if (reader.Read())
 				{
-					byte[] buffer2 = new byte[byteCount];
-					Array.Copy(buffer, 0, buffer2, 0, byteCount);
-					context.Response.BinaryWrite(buffer2);
+					context.Response.Buffer = false;
+					context.Response.Clear();
+
+					// Remove any response data.
+					context.Response.ClearHeaders();
+					context.Response.ClearContent();
+					context.Response.ContentType = GetMimeType((string)reader["Extension"]);
+					context.Response.AddHeader("Content-Disposition", "inline; filename=\"" + (string)reader["DisplayFileName"] + "\"");
+
+					byte[] buffer = new byte[ChunkSize];
+					long numBytes = 0;
+					long byteCount;
+
+					while ((byteCount = reader.GetBytes(2, numBytes, buffer, 0, ChunkSize)) == ChunkSize)
+					{
+						context.Response.BinaryWrite(buffer);
+						numBytes += ChunkSize;
+					}
+
+					if (byteCount > 0)
+					{
+						byte[] buffer2 = new byte[byteCount];
+						Array.Copy(buffer, 0, buffer2, 0, byteCount);
+						context.Response.BinaryWrite(buffer2);
+					}
 				}
 			}
-
-			conn.Close();
+			finally
+			{
+				conn.Close();
+			}
 			context.Response.Flush();
 		}
 
@@ -205,7 +211,10 @@ namespace QPulseRestService.CoreServices.Helpers
 				SqlDataReader sdr = comm.ExecuteReader(CommandBehavior.SingleRow | CommandBehavior.SequentialAccess);
 				using (SafeDataReader reader = new SafeDataReader(sdr))
 				{
-					reader.Read();
+					if (!reader.Read())
+					{
+						throw ServiceException.NotFound("attachment", id.ToString());
+					}
 					remoteLocation = reader.GetString(0);
 					displayFileName = reader.GetString(1);
 					extension = reader.GetString(2);
